@@ -172,6 +172,16 @@ function CallbackManager_{0}_EndCallback()
 		}
 
 		/// <summary>
+		/// Renders the container, named by ClientID, that the callback result writes its markup into.
+		/// </summary>
+		protected override void Render(HtmlTextWriter writer)
+		{
+			writer.Write("<div id=\"{0}\">", ClientID);
+			base.Render(writer);
+			writer.Write("</div>");
+		}
+
+		/// <summary>
 		/// Captures the src of script tags, quoted with either double or single quotes, into the
 		/// group "Script".
 		/// </summary>
@@ -250,7 +260,7 @@ function CallbackManager_{0}_EndCallback()
 				foreach (string script in RegisteredScriptUrls)
 				{
 					if (sOldScript.Length > 0)
-						sOldScript.Append("|");
+						sOldScript.Append(",");
 					sOldScript.Append("'");
 					sOldScript.Append(WebControlUtils.EncodeForJavaScript(script));
 					sOldScript.Append("'");
@@ -259,14 +269,14 @@ function CallbackManager_{0}_EndCallback()
 				//find added scripts, build up intialization
 				foreach (string script in ControlStartupScripts.Values)
 				{
-					// A startup script with no match (for example an empty string) is sent whole
-					// as a single client entry. Otherwise it is split into script references and
-					// text, as in the markup loop below.
+					// A startup script with no script tags is sent whole as a single client entry.
+					// Otherwise it is split into script references and inline scripts, as in the
+					// markup loop below.
 					MatchCollection mc = ScriptBlockRegex.Matches(script);
 					if (mc.Count == 0)
 					{
 						if (sScript.Length > 0)
-							sScript.Append("|");
+							sScript.Append(",");
 						sScript.Append("'");
 						sScript.Append(WebControlUtils.EncodeForJavaScript(script));
 						sScript.Append("'");
@@ -291,7 +301,7 @@ function CallbackManager_{0}_EndCallback()
 											RegisteredScriptUrls.Add(sc);
 
 											if (sOldScript.Length > 0)
-												sOldScript.Append("|");
+												sOldScript.Append(",");
 											sOldScript.Append("'");
 											sOldScript.Append(WebControlUtils.EncodeForJavaScript(sc));
 											sOldScript.Append("'");
@@ -306,7 +316,7 @@ function CallbackManager_{0}_EndCallback()
 								if (s.Length > 0)
 								{
 									if (sScript.Length > 0)
-										sScript.Append("|");
+										sScript.Append(",");
 									sScript.Append("'");
 									sScript.Append(WebControlUtils.EncodeForJavaScript(s));
 									sScript.Append("'");
@@ -322,7 +332,7 @@ function CallbackManager_{0}_EndCallback()
 					if (mc.Count == 0)
 					{
 						if (sScript.Length > 0)
-							sScript.Append("|");
+							sScript.Append(",");
 						sScript.Append("'");
 						sScript.Append(WebControlUtils.EncodeForJavaScript(script));
 						sScript.Append("'");
@@ -343,7 +353,7 @@ function CallbackManager_{0}_EndCallback()
 											RegisteredScriptUrls.Add(sc);
 
 											if (sOldScript.Length > 0)
-												sOldScript.Append("|");
+												sOldScript.Append(",");
 											sOldScript.Append("'");
 											sOldScript.Append(WebControlUtils.EncodeForJavaScript(sc));
 											sOldScript.Append("'");
@@ -358,7 +368,7 @@ function CallbackManager_{0}_EndCallback()
 								if (s.Length > 0)
 								{
 									if (sScript.Length > 0)
-										sScript.Append("|");
+										sScript.Append(",");
 									sScript.Append("'");
 									sScript.Append(WebControlUtils.EncodeForJavaScript(s));
 									sScript.Append("'");
@@ -373,14 +383,12 @@ function CallbackManager_{0}_EndCallback()
 
 				//build up markup, removing scripts we've already rendered a reference to
 				Match cM = ScriptBlockRegex.Match(content);
-				// An unsuccessful Match has an empty Value, which ends the loop. Because
-				// "contents" needs at least one character, a successful match is never empty, so
-				// the loop always advances.
+				// An unsuccessful Match has an empty Value, which ends the loop. A successful match
+				// holds a script tag, so it is never empty and the loop always advances.
 				while (cM.Value != string.Empty)
 				{
 					// Text between matches is copied into the markup unchanged. Example: for
-					// "<b>x</b>", the first match is "x" at index 3, so "<b>" is appended before
-					// it, and the loop then resumes at index 4.
+					// "<b>x</b><script>f();</script>", "<b>x</b>" is appended before the match.
 					if (currentIndex != cM.Index)
 						contentBuilder.Append(content.Substring(currentIndex, cM.Index - currentIndex));
 
@@ -396,7 +404,7 @@ function CallbackManager_{0}_EndCallback()
 									RegisteredScriptUrls.Add(sc);
 
 									if (sOldScript.Length > 0)
-										sOldScript.Append("|");
+										sOldScript.Append(",");
 									sOldScript.Append("'");
 									sOldScript.Append(WebControlUtils.EncodeForJavaScript(sc));
 									sOldScript.Append("'");
@@ -411,13 +419,12 @@ function CallbackManager_{0}_EndCallback()
 						if (s.Length > 0)
 						{
 							if (sScript.Length > 0)
-								sScript.Append("|");
+								sScript.Append(",");
 							sScript.Append("'");
-							// Plain text runs of the markup are also queued as script entries,
-							// wrapped in CDATA markers. Because the markers are not the 'eval:' or
-							// 'add...' prefixes, the client falls through to the final eval branch
-							// for these entries.
-							sScript.Append(WebControlUtils.EncodeForJavaScript("<" + "![CDATA[ " + s + " ]]" + ">"));
+							// Inline scripts of the markup are queued as script entries. Because
+							// they carry no 'eval:' or 'add...' prefix, the client falls through
+							// to the final eval branch for these entries.
+							sScript.Append(WebControlUtils.EncodeForJavaScript(s));
 							sScript.Append("'");
 						}
 					}
@@ -429,8 +436,8 @@ function CallbackManager_{0}_EndCallback()
 					cM = ScriptBlockRegex.Match(content, currentIndex);
 				}
 
-				// Appends whatever follows the last match, for example trailing markup that ends
-				// in '<'.
+				// Appends whatever follows the last match, for example all of a markup that holds
+				// no script.
 				if (currentIndex < content.Length)
 					contentBuilder.Append(content.Substring(currentIndex));
 
@@ -562,11 +569,9 @@ function CallbackManager_{0}_EndCallback()
 		}
 
 		/// <summary>
-		/// Alternates are tried at each position: a CDATA section yields "contents", otherwise a
-		/// run of characters up to the next '&lt;' yields "notcontents". A lone '&lt;' outside
-		/// CDATA matches neither, so Match skips ahead to the next position where one alternate
-		/// applies.
+		/// A script tag with a src yields "contents"; an inline script block yields its body as
+		/// "notcontents". Everything else is markup and matches neither.
 		/// </summary>
-		internal static Regex ScriptBlockRegex = new Regex(@"<!\[CDATA\[(?<contents>.+?)\]\]>|(?<notcontents>[^<]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
+		internal static Regex ScriptBlockRegex = new Regex(@"(?<contents><script[^>]*?\ssrc=[^>]*></script>)|<script[^>]*>(?<notcontents>.*?)</script>", RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
     }
 }

@@ -140,10 +140,9 @@ namespace Valbeto.Glow
 
 			writer.Write( "</{0}>", ContainerTagName );
 
-			// The hidden input is named "__" plus ClientID, which is where the edited value posts
-			// back; the span carries UniqueID rather than ClientID, so its id differs from the
-			// wrapper's.
-			writer.Write( @"<span id='{0}' class='glowitable'><input type='hidden' value='' name='__{1}' id='__{1}' /></span>", UniqueID, ClientID );
+			// The hidden input is named by UniqueID, so the edited value posts back to LoadPostData;
+			// the span carries UniqueID rather than ClientID, so its id differs from the wrapper's.
+			writer.Write( @"<span id='{0}' class='glowitable'><input type='hidden' value='' name='{0}' id='__{1}' /></span>", UniqueID, ClientID );
 		}
 	}
 }

@@ -154,11 +154,9 @@ namespace Valbeto.Glow
 				ClientID,
 				ClientID + "-select",
 				ShowHtmlWhenSelected.ToString().ToLower(),
-				"",
-				"",
+				flattenedItems.ToString(),
 				SelectListWidth.ToString(),
-				SelectListHeight.ToString(),
-				flattenedItems.ToString()
+				SelectListHeight.ToString()
 				), false);
 		}
 

@@ -100,7 +100,7 @@ namespace Valbeto.Glow
 				this,
 				typeof(InlineEditorPanel),
 				this.ClientID,
-				string.Format(@"Valbeto.Glow.init(function() {{ Valbeto.Glow.Instances.get('{0}').setInfo(Valbeto.Glow.Instances.get('{1}').{2},document.getElementById('{3}'),document.getElementById('{3}_close'),{4},{5},{6},{7},{8},{9},{10},'{11}');Valbeto.Glow.Instances.get('{12}').setEditor(Valbeto.Glow.Instances.get('{13}'));Valbeto.Glow.Instances.get('{14}');Valbeto.Glow.Instances.get('{15}').sizeWithinWindow={16};}},['editorinmemory']); ",
+				string.Format(@"Valbeto.Glow.init(function() {{ Valbeto.Glow.Instances.get('{0}').setInfo({3},{4},{5});Valbeto.Glow.Instances.get('{0}').setEditor(Valbeto.Glow.Instances.get('{1}'));Valbeto.Glow.Instances.get('{0}').sizeWithinWindow={2};}},['editorinmemory']); ",
 				this.ClientID,
 				WebControlUtils.EncodeForJavaScript(this.InlineEditor.ClientID),
 				this.FitEditorToWindow.ToString().ToLower(),

@@ -34,7 +34,7 @@ namespace Valbeto.DynamicConfiguration.Controls
 				this._validator = new RegularExpressionValidator();
 				this._validator.ID = "Validator";
 				this._validator.ControlToValidate = this._textBox.ID;
-				this._validator.ValidationExpression = @"^\-?[0-9]*.?[0-9]+$";
+				this._validator.ValidationExpression = @"^\-?[0-9]*\.?[0-9]+$";
 				this._validator.ErrorMessage = form.InvalidDoubleErrorMessage;
 				this.Controls.Add(this._validator);
 			}

@@ -1,0 +1,1 @@
+// Valbeto.Glow client script
