@@ -105,6 +105,7 @@ namespace Valbeto.Tests
 			string html = PageHost.Get(create());
 			Assert.Contains("Valbeto.Glow.Instances.get('panel').setInfo(undefined,undefined,undefined);Valbeto.Glow.Instances.get('panel').setEditor(Valbeto.Glow.Instances.get('editor'));Valbeto.Glow.Instances.get('panel').sizeWithinWindow=false;", html);
 			Assert.Contains("<div id=\"panel\">Old</div>", html);
+			Assert.Contains("<input type='hidden' value='' name='dblclick'", html);
 
 			html = PageHost.Post(create(), html, new Dictionary<string, string> {
 				{ "panel", "saved|" + Uri.EscapeDataString("New <i>text</i>") },

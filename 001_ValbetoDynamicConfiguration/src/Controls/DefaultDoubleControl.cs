@@ -45,7 +45,8 @@ namespace Valbeto.DynamicConfiguration.Controls
 
 		private void DefaultDoubleControl_TextChanged(object sender, EventArgs e)
 		{
-			this.OnConfigurationValueChanged(this.GetConfigurationPropertyValue());
+			if (this.Events[EventConfigurationValueChanged] != null) // parsed only for a listener: the validator stops bad text
+				this.OnConfigurationValueChanged(this.GetConfigurationPropertyValue());
 		}
 
 		protected override void OnInit(EventArgs e)

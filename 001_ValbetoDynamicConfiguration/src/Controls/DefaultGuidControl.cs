@@ -51,7 +51,8 @@ namespace Valbeto.DynamicConfiguration.Controls
 
 		private void DefaultGuidControl_TextChanged(object sender, EventArgs e)
 		{
-			OnConfigurationValueChanged(GetConfigurationPropertyValue());
+			if (Events[EventConfigurationValueChanged] != null) // parsed only for a listener: the validator stops bad text
+				OnConfigurationValueChanged(GetConfigurationPropertyValue());
 		}
 
 		/// <summary>

@@ -50,7 +50,8 @@
 
 		private void DefaultIntControl_TextChanged(object sender, EventArgs e)
 		{
-			OnConfigurationValueChanged(GetConfigurationPropertyValue());
+			if (Events[EventConfigurationValueChanged] != null) // parsed only for a listener: the validator stops bad text
+				OnConfigurationValueChanged(GetConfigurationPropertyValue());
 		}
 
 		protected override void OnInit(EventArgs e)

@@ -10,7 +10,7 @@ namespace Valbeto.DynamicConfiguration.Controls
 	/// <summary>
 	/// Represents a SelectionControl that allows for HTML/Rich List items
 	/// </summary>
-	public class HtmlTextSelectionControl : DropDownList, IPropertyControl, IPropertyValuesControl
+	public class HtmlTextSelectionControl : Valbeto.Glow.DropDownList, IPropertyControl, IPropertyValuesControl
 	{
 		/// <summary>
 		/// A regular expression to test HTML contents
