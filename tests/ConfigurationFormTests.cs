@@ -152,5 +152,42 @@ namespace Valbeto.Tests
 			Assert.Contains("value=\"0.5\" name=\"" + first.NameOf("ratio") + "\"", html);
 			Assert.False(store.Values.ContainsKey("committed"));
 		}
+	
+		[Fact]
+		public void FormEditorsDoNotTakeTextThatIsNotTheirType()
+		{
+			DictionaryConfigurationData store = new DictionaryConfigurationData();
+			store.SetUnitValue("width", Unit.Pixel(30));
+			store.SetDateTimeValue("start", new DateTime(2026, 5, 6));
+			store.SetColorValue("color", System.Drawing.Color.Red);
+			FormPage first = new FormPage(store);
+			string html = PageHost.Get(first);
+
+			html = PageHost.Post(new FormPage(store), html, new Dictionary<string, string> {
+				{ "save", "Save" },
+				{ "config$ctl00", "1" },
+				{ first.NameOf("width"), "5000 px" },
+				{ first.NameOf("start"), "not a date" },
+				{ first.NameOf("when"), "" },
+				{ first.NameOf("color"), "no colour" },
+			});
+			Assert.Equal("yes", store.Values["committed"]);
+			Assert.Equal("30px", store.Values["width"]);
+			Assert.Equal("2026-05-06 00:00:00", store.Values["start"]);
+			Assert.Equal("0001-01-01 00:00:00", store.Values["when"]);
+			Assert.Equal("Red", store.Values["color"]);
+			Assert.Contains("value=\"30 px\"", html);
+			Assert.Contains("value=\"May 6, 2026\"", html);
+			// The tab posted as selected is still selected.
+			Assert.Matches("<li class=\"glow-tab\"[^>]*>Look</li><li class=\"glow-tab glow-tab-selected\"[^>]*>General</li>", html);
+
+			html = PageHost.Post(new FormPage(store), html, new Dictionary<string, string> {
+				{ "save", "Save" },
+				{ first.NameOf("width"), "12 furlongs" },
+				{ first.NameOf("start"), "" },
+			});
+			Assert.Equal("30px", store.Values["width"]);
+			Assert.Equal("0001-01-01 00:00:00", store.Values["start"]);
+		}
 	}
 }
