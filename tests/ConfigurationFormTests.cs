@@ -17,7 +17,7 @@ namespace Valbeto.Tests
 		/// </summary>
 		private class FormPage : Page
 		{
-			public ConfigurationForm Form;
+			public ConfigurationForm Config;
 			private readonly DictionaryConfigurationData store;
 
 			public FormPage(DictionaryConfigurationData store)
@@ -30,20 +30,20 @@ namespace Valbeto.Tests
 				HtmlForm html = new HtmlForm();
 				html.ID = "form";
 				Controls.Add(html);
-				Form = new ConfigurationForm();
-				Form.ID = "config";
-				Form.ConfigurationData = store;
-				Form.PropertyFormGroupHeaderTemplate = new CompiledTemplateBuilder(c => c.Controls.Add(new PropertyGroupData { Property = PropertyGroupProperty.Name }));
-				Form.PropertyFormSubGroupHeaderTemplate = new CompiledTemplateBuilder(c => c.Controls.Add(new PropertySubGroupData { Property = PropertySubGroupProperty.Name }));
-				Form.PropertyFormPropertyTemplate = new CompiledTemplateBuilder(c => {
+				Config = new ConfigurationForm();
+				Config.ID = "config";
+				Config.ConfigurationData = store;
+				Config.PropertyFormGroupHeaderTemplate = new CompiledTemplateBuilder(c => c.Controls.Add(new PropertyGroupData { Property = PropertyGroupProperty.Name }));
+				Config.PropertyFormSubGroupHeaderTemplate = new CompiledTemplateBuilder(c => c.Controls.Add(new PropertySubGroupData { Property = PropertySubGroupProperty.Name }));
+				Config.PropertyFormPropertyTemplate = new CompiledTemplateBuilder(c => {
 					c.Controls.Add(new PropertyData { Property = PropertyProperty.Name });
 					c.Controls.Add(new PropertyControl());
 				});
-				html.Controls.Add(Form);
+				html.Controls.Add(Config);
 				Button save = new Button();
 				save.ID = "save";
 				save.Text = "Save";
-				save.Click += (sender, args) => { if (IsValid) Form.Commit(); };
+				save.Click += (sender, args) => { if (IsValid) Config.Commit(); };
 				html.Controls.Add(save);
 				base.OnInit(e);
 			}
@@ -51,7 +51,7 @@ namespace Valbeto.Tests
 			protected override void OnLoad(EventArgs e)
 			{
 				base.OnLoad(e);
-				Form.DataBind();
+				Config.DataBind();
 			}
 
 			/// <summary>
