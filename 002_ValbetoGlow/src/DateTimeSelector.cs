@@ -99,6 +99,7 @@ namespace Valbeto.Glow
 			_calendarButton.ID = "ShowCalendar";
 			_calendarButton.Text = "...";
 			_calendarButton.CausesValidation = false;
+			_calendarButton.UseSubmitBehavior = false;
 			_calendarButton.Click += new EventHandler(CalendarButton_Click);
 			Controls.Add(_calendarButton);
 
