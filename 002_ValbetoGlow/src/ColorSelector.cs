@@ -45,15 +45,8 @@ namespace Valbeto.Glow
 				return false;
 
 			Color oldColor = Color;
-			try
-			{
-				if (posted.Trim().Length > 0)
-					ColorTranslator.FromHtml(posted.Trim());
-			}
-			catch (Exception)
-			{
+			if (posted.Trim().Length > 0 && ParseColor(posted) == Color.Empty)
 				return false;
-			}
 
 			base.LoadPostData(postDataKey, postCollection);
 			return ParseColor(Text) != oldColor;

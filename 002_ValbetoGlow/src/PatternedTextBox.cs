@@ -49,9 +49,10 @@ namespace Valbeto.Glow
 			if (text.Length == 0)
 				return AllowBlankValues;
 
+			MatchCollection parts = PartRegex.Matches(Pattern);
 			StringBuilder expression = new StringBuilder("^");
 			int index = 0;
-			foreach (Match part in PartRegex.Matches(Pattern))
+			foreach (Match part in parts)
 			{
 				expression.Append(Regex.Escape(Pattern.Substring(index, part.Index - index)));
 				if (part.Groups["words"].Success)
@@ -71,7 +72,7 @@ namespace Valbeto.Glow
 			if (!match.Success)
 				return false;
 
-			foreach (Match part in PartRegex.Matches(Pattern))
+			foreach (Match part in parts)
 			{
 				if (part.Groups["words"].Success)
 					continue;
