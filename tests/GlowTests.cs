@@ -123,7 +123,7 @@ namespace Valbeto.Tests
 				Tree tree = new Tree();
 				tree.ID = "tree";
 				TreeNode fruit = new TreeNode("Fruit", "fruit");
-				TreeNode apple = new TreeNode("Apple", "apple");
+				TreeNode apple = new TreeNode("Apple", "apple&pear");
 				apple.Nodes.Add(new TreeNode("Cox", "cox"));
 				fruit.Nodes.Add(apple);
 				tree.Nodes.Add(fruit);
@@ -132,10 +132,10 @@ namespace Valbeto.Tests
 			});
 
 			string html = PageHost.Get(create());
-			Assert.Contains("<select id=\"tree\" name=\"tree\"><option value=\"fruit\">Fruit</option><option value=\"apple\">&#160;&#160;Apple</option><option value=\"cox\">&#160;&#160;&#160;&#160;Cox</option><option value=\"nuts\">Nuts</option></select>", html);
+			Assert.Contains("<select id=\"tree\" name=\"tree\"><option value=\"fruit\">Fruit</option><option value=\"apple&amp;pear\">&#160;&#160;Apple</option><option value=\"cox\">&#160;&#160;&#160;&#160;Cox</option><option value=\"nuts\">Nuts</option></select>", html);
 
-			html = PageHost.Post(create(), html, new Dictionary<string, string> { { "tree", "apple" } });
-			Assert.Contains("<option value=\"apple\" selected=\"selected\">", html);
+			html = PageHost.Post(create(), html, new Dictionary<string, string> { { "tree", "apple&pear" } });
+			Assert.Contains("<option value=\"apple&amp;pear\" selected=\"selected\">", html);
 			Assert.DoesNotContain("<option value=\"fruit\" selected", html);
 		}
 

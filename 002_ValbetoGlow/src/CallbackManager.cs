@@ -99,7 +99,7 @@ namespace Valbeto.Glow
 		/// <param name="e"></param>
 		protected override void OnInit(EventArgs e)
 		{
-			base.OnLoad (e);
+			base.OnInit (e);
 
 			string eventMessage = Page.Request.Form[UniqueID];
 			// CallbackRaised ensures the target's RaiseCallbackEvent runs at most once per

@@ -103,6 +103,10 @@ namespace Valbeto.Glow
 
 		protected override void OnPreRender( EventArgs e )
 		{
+			base.OnPreRender( e );
+			if( InlineEditor == null )
+				return; // Render reports the missing editor
+
 			ClientScripts.RegisterScriptsForInlineEditor( this );
 			
 			// The script key is ClientID, so each panel on the page registers its own startup

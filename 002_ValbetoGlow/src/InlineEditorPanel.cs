@@ -94,6 +94,8 @@ namespace Valbeto.Glow
 		protected override void OnPreRender(EventArgs e)
 		{
 			base.OnPreRender(e);
+			if(this.InlineEditor == null)
+				return; // Render reports the missing editor
 
 			ClientScripts.RegisterScriptsForInlineEditor(this);
 			ClientScripts.RegisterStartupScript(
@@ -129,7 +131,7 @@ namespace Valbeto.Glow
 			writer.Write(@"</{0}>",
 				this.ContainerTagName);
 
-			writer.Write(@"<input type=""hidden"" name=""{0}"" id=""{1}"" />",
+			writer.Write(@"<input type=""hidden"" name=""{0}"" id=""__{1}"" />",
 				this.UniqueID,
 				this.ClientID);
 		}

@@ -140,7 +140,7 @@ namespace Valbeto.Glow
 			for(Control parent = Parent; !(parent is Tree); parent = parent.Parent)
 				prefix.Append("\xa0\xa0");
 
-			writer.AddAttribute(HtmlTextWriterAttribute.Value, HttpUtility.HtmlEncode(this.Value));
+			writer.AddAttribute(HtmlTextWriterAttribute.Value, this.Value);
 
 			if(__IsSelected)
 				writer.AddAttribute(HtmlTextWriterAttribute.Selected, "selected");
@@ -217,7 +217,7 @@ namespace Valbeto.Glow
 
                 sb.Append(level);
                 sb.Append("|");
-                sb.Append(rn.Value);
+                sb.Append(HttpUtility.UrlEncode(rn.Value));
                 if(rn.Nodes.Count > 0)
                     rn.AppendNodeValues(sb, level + 1);
             }
