@@ -151,6 +151,17 @@ namespace Valbeto.Tests
 			Assert.Equal("0.5", store.Values["ratio"]);
 			Assert.Contains("value=\"0.5\" name=\"" + first.NameOf("ratio") + "\"", html);
 			Assert.False(store.Values.ContainsKey("committed"));
+
+			// Text that is not a number keeps the stored value when the rule commits every editor.
+			html = PageHost.Post(new FormPage(store), html, new Dictionary<string, string> {
+				{ "__EVENTTARGET", first.NameOf("mode") },
+				{ first.NameOf("count"), "4x2" },
+				{ first.NameOf("ratio"), "1x5" },
+				{ first.NameOf("id"), "no guid" },
+				{ first.NameOf("mode"), "simple" },
+			});
+			Assert.Equal("0.5", store.Values["ratio"]);
+			Assert.Equal(5, store.GetIntValue(store.GetProperty("count")));
 		}
 	
 		[Fact]

@@ -98,14 +98,22 @@ namespace Valbeto.Tests
 			DictionaryConfigurationData source = new DictionaryConfigurationData();
 			source.SetIntValue("count", 12);
 			source.SetColorValue("color", Color.FromArgb(0x12, 0x34, 0x56));
-			source.SetHtmlValue("notes", "<b>bold</b>");
+			source.SetHtmlValue("notes", "<b>bold</b> ]]> end");
 			source.SetUrlValue("home", new Uri("http://example.org/a"));
 			source.SetUnitValue("width", System.Web.UI.WebControls.Unit.Pixel(30));
 			source.SetDateTimeValue("when", new DateTime(2026, 1, 2, 3, 4, 0));
 
 			StringWriter xml = new StringWriter();
-			new PropertyValueExporter(source).ExportToXml(new XmlTextWriter(xml));
-			Assert.Contains("<![CDATA[<b>bold</b>]]>", xml.ToString());
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			// A site that writes decimal commas exports; one that does not imports.
+			try
+			{
+				source.SetDoubleValue("ratio", 0.1 + 0.2);
+				new PropertyValueExporter(source).ExportToXml(new XmlTextWriter(xml));
+			}
+			finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+			Assert.Contains("<![CDATA[<b>bold</b> ]]", xml.ToString());
 			Assert.DoesNotContain("\"version\"", xml.ToString());
 
 			DictionaryConfigurationData target = new DictionaryConfigurationData();
@@ -114,9 +122,10 @@ namespace Valbeto.Tests
 			int imported = new PropertyValueImporter(target).Import(document);
 
 			Assert.Equal(13, imported);
+			Assert.Equal(0.1 + 0.2, target.GetDoubleValue(target.GetProperty("ratio")));
 			Assert.Equal(12, target.GetIntValue(target.GetProperty("count")));
 			Assert.Equal("#123456", ColorTranslator.ToHtml(target.GetColorValue(target.GetProperty("color"))));
-			Assert.Equal("<b>bold</b>", target.GetHtmlValue(target.GetProperty("notes")));
+			Assert.Equal("<b>bold</b> ]]> end", target.GetHtmlValue(target.GetProperty("notes")));
 			Assert.Equal(new Uri("http://example.org/a"), target.GetUrlValue(target.GetProperty("home")));
 			Assert.Equal(System.Web.UI.WebControls.Unit.Pixel(30), target.GetUnitValue(target.GetProperty("width")));
 			Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 0), target.GetDateTimeValue(target.GetProperty("when")));

@@ -20,7 +20,7 @@ namespace Valbeto.Tests
 			<propertyValue value='advanced' text='Advanced' orderNumber='2' />
 			<propertyValue value='simple' text='Simple' orderNumber='1' />
 			<propertyRule type='Valbeto.DynamicConfiguration.Rules.ValueAutomationRule, Valbeto.DynamicConfiguration' processImmediately='true'>
-				<checkValue value='advanced'><set id='count' value='10' /><set id='ratio' value='0.5' /></checkValue>
+				<checkValue value='advanced'><!-- both numbers --><set id='count' value='10' /><set id='ratio' value='0.5' /></checkValue>
 			</propertyRule>
 		</property>
 	</propertyGroup>

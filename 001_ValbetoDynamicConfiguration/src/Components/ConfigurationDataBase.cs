@@ -242,12 +242,12 @@ namespace Valbeto.DynamicConfiguration.Components
 
 		public virtual void SetDoubleValue(string propertyName, double value)
 		{
-			SetValue(propertyName, value.ToString());
+			SetValue(propertyName, value.ToString("R"));
 		}
 
 		public virtual void SetDoubleValue(Property property, double value)
 		{
-			SetValue(property, value.ToString());
+			SetValue(property, value.ToString("R"));
 		}
 
 

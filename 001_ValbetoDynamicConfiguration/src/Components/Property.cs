@@ -331,11 +331,11 @@ namespace Valbeto.DynamicConfiguration.Components
 			DescriptionResourceFile = node.Attributes["descriptionResourceFile"] == null ? string.Empty : node.Attributes["descriptionResourceFile"].Value;
 			DescriptionText = node.Attributes["descriptionText"] == null ? string.Empty : node.Attributes["descriptionText"].Value;
 			DefaultValue = node.Attributes["defaultValue"] == null ? string.Empty : node.Attributes["defaultValue"].Value;
-			// The default number holds unless orderNumber parses; TryParse sets the field to 0 on
-			// failure, so invalid text gives 0, not the default.
+			// The default number holds unless orderNumber parses.
 			OrderNumber = defaultOrderNumber;
-			if (node.Attributes["orderNumber"] != null && !string.IsNullOrEmpty(node.Attributes["orderNumber"].Value))
-				int.TryParse(node.Attributes["orderNumber"].Value, out _orderNumber);
+			int orderNumber;
+			if (node.Attributes["orderNumber"] != null && !string.IsNullOrEmpty(node.Attributes["orderNumber"].Value) && int.TryParse(node.Attributes["orderNumber"].Value, out orderNumber))
+				OrderNumber = orderNumber;
 			// An unknown dataType is swallowed and leaves the String default.
 			DataType = PropertyType.String;
 			if (node.Attributes["dataType"] != null && !string.IsNullOrEmpty(node.Attributes["dataType"].Value))
@@ -348,14 +348,14 @@ namespace Valbeto.DynamicConfiguration.Components
 				{ }
 			}
 			// Editable is not reset here; it keeps the field initializer's true unless the
-			// attribute parses. A non-boolean editable or visible value becomes false, because
-			// TryParse writes false on failure.
+			// attribute parses, and so does Visible.
+			bool flag;
 			Visible = true;
-			if (node.Attributes["editable"] != null && !string.IsNullOrEmpty(node.Attributes["editable"].Value))
-				bool.TryParse(node.Attributes["editable"].Value, out _editable);
+			if (node.Attributes["editable"] != null && !string.IsNullOrEmpty(node.Attributes["editable"].Value) && bool.TryParse(node.Attributes["editable"].Value, out flag))
+				Editable = flag;
 			Visible = true;
-			if (node.Attributes["visible"] != null && !string.IsNullOrEmpty(node.Attributes["visible"].Value))
-				bool.TryParse(node.Attributes["visible"].Value, out _visible);
+			if (node.Attributes["visible"] != null && !string.IsNullOrEmpty(node.Attributes["visible"].Value) && bool.TryParse(node.Attributes["visible"].Value, out flag))
+				Visible = flag;
 			ControlType = null;
 			if (node.Attributes["controlType"] != null && !string.IsNullOrEmpty(node.Attributes["controlType"].Value))
 			{

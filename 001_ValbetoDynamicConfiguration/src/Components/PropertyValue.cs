@@ -118,10 +118,10 @@ namespace Valbeto.DynamicConfiguration.Components
 			Text = node.Attributes["text"] == null ? string.Empty : node.Attributes["text"].Value;
 			OrderNumber = defaultOrderNumber;
 
-			// TryParse writes its out argument even on failure. An unparsable value therefore
-			// leaves 0, not defaultOrderNumber. An absent or empty attribute keeps the default.
-			if (node.Attributes["orderNumber"] != null && !string.IsNullOrEmpty(node.Attributes["orderNumber"].Value))
-				int.TryParse(node.Attributes["orderNumber"].Value, out _orderNumber);
+			// An absent, empty or unparsable attribute keeps the default.
+			int orderNumber;
+			if (node.Attributes["orderNumber"] != null && !string.IsNullOrEmpty(node.Attributes["orderNumber"].Value) && int.TryParse(node.Attributes["orderNumber"].Value, out orderNumber))
+				OrderNumber = orderNumber;
 
 			// Any attribute other than the five known names is kept in Attributes under its own
 			// name.

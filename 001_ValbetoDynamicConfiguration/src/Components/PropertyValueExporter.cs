@@ -64,7 +64,7 @@ namespace Valbeto.DynamicConfiguration.Components
 				case PropertyType.DateTime:
 					return this.ConfigurationData.GetDateTimeValue(property).ToString("yyyy-MM-dd HH:mm:ss");
 				case PropertyType.Double:
-					return this.ConfigurationData.GetDoubleValue(property).ToString();
+					return this.ConfigurationData.GetDoubleValue(property).ToString("R", System.Globalization.CultureInfo.InvariantCulture);
 				case PropertyType.Guid:
 					Guid gValue = this.ConfigurationData.GetGuidValue(property);
 					return (gValue == Guid.Empty) ? String.Empty : gValue.ToString();
@@ -90,7 +90,7 @@ namespace Valbeto.DynamicConfiguration.Components
 		{
 			writer.WriteStartElement("value");
 			if (property.DataType == PropertyType.Html)
-				writer.WriteCData(value);
+				writer.WriteRaw("<![CDATA[" + value.Replace("]]>", "]]]]><![CDATA[>") + "]]>"); // a "]]>" in the text splits the section
 			else
 				writer.WriteValue(value);
 			writer.WriteEndElement();

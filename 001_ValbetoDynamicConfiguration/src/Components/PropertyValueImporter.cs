@@ -92,7 +92,7 @@ namespace Valbeto.DynamicConfiguration.Components
 					ConfigurationData.SetDateTimeValue(property, DateTime.Parse(valueNode.InnerText));
 					return true;
 				case (PropertyType.Double):
-					ConfigurationData.SetDoubleValue(property, double.Parse(valueNode.InnerText));
+					ConfigurationData.SetDoubleValue(property, double.Parse(valueNode.InnerText, System.Globalization.CultureInfo.InvariantCulture));
 					return true;
 				case (PropertyType.Guid):
 					ConfigurationData.SetGuidValue(property, string.IsNullOrEmpty(valueNode.InnerText) ? Guid.Empty : new Guid(valueNode.InnerText));

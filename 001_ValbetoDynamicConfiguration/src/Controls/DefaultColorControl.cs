@@ -227,15 +227,16 @@ namespace Valbeto.DynamicConfiguration.Components
 			this.DescriptionText = (node.Attributes["descriptionText"] == null) ? String.Empty : node.Attributes["descriptionText"].Value;
 
 			this.OrderNumber = defaultOrderNumber;
-			if (node.Attributes["orderNumber"] != null && !String.IsNullOrEmpty(node.Attributes["orderNumber"].Value))
-				Int32.TryParse(node.Attributes["orderNumber"].Value, out this._orderNumber);
+			int orderNumber;
+			if (node.Attributes["orderNumber"] != null && !String.IsNullOrEmpty(node.Attributes["orderNumber"].Value) && Int32.TryParse(node.Attributes["orderNumber"].Value, out orderNumber))
+				this.OrderNumber = orderNumber;
 
 			this.Visible = true;
 			if (node.Attributes["visible"] != null && !String.IsNullOrEmpty(node.Attributes["visible"].Value))
 			{
-				bool temp = this._visible;
-				Boolean.TryParse(node.Attributes["visible"].Value, out temp);
-				this._visible = temp;
+				bool temp;
+				if (Boolean.TryParse(node.Attributes["visible"].Value, out temp))
+					this._visible = temp;
 			}
 
 			// Collect all other attributes.
@@ -396,15 +397,16 @@ namespace Valbeto.DynamicConfiguration.Components
 			this.DescriptionText = (node.Attributes["descriptionText"] == null) ? String.Empty : node.Attributes["descriptionText"].Value;
 
 			this.OrderNumber = defaultOrderNumber;
-			if (node.Attributes["orderNumber"] != null && !String.IsNullOrEmpty(node.Attributes["orderNumber"].Value))
-				Int32.TryParse(node.Attributes["orderNumber"].Value, out this._orderNumber);
+			int orderNumber;
+			if (node.Attributes["orderNumber"] != null && !String.IsNullOrEmpty(node.Attributes["orderNumber"].Value) && Int32.TryParse(node.Attributes["orderNumber"].Value, out orderNumber))
+				this.OrderNumber = orderNumber;
 
 			this.Visible = true;
 			if (node.Attributes["visible"] != null && !String.IsNullOrEmpty(node.Attributes["visible"].Value))
 			{
-				bool temp = this._visible;
-				Boolean.TryParse(node.Attributes["visible"].Value, out temp);
-				this._visible = temp;
+				bool temp;
+				if (Boolean.TryParse(node.Attributes["visible"].Value, out temp))
+					this._visible = temp;
 			}
 
 			// Collect all other attributes.

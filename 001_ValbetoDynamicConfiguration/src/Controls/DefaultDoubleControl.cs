@@ -45,7 +45,7 @@ namespace Valbeto.DynamicConfiguration.Controls
 
 		private void DefaultDoubleControl_TextChanged(object sender, EventArgs e)
 		{
-			if (this.Events[EventConfigurationValueChanged] != null) // parsed only for a listener: the validator stops bad text
+			if (this.Events[EventConfigurationValueChanged] != null) // parsed only for a listener
 				this.OnConfigurationValueChanged(this.GetConfigurationPropertyValue());
 		}
 
@@ -80,7 +80,8 @@ namespace Valbeto.DynamicConfiguration.Controls
 		public object GetConfigurationPropertyValue()
 		{
 			this.EnsureChildControls();
-			return String.IsNullOrEmpty(this._textBox.Text) ? 0.0 : Double.Parse(this._textBox.Text);
+			double value; // text that does not parse keeps the stored value; the validator reports it
+			return String.IsNullOrEmpty(this._textBox.Text) ? 0.0 : Double.TryParse(this._textBox.Text, out value) ? value : this._configurationData.GetDoubleValue(this._configurationProperty);
 		}
 
 		public event ConfigurationPropertyChanged ConfigurationValueChanged

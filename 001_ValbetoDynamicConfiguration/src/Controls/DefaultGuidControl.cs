@@ -51,7 +51,7 @@ namespace Valbeto.DynamicConfiguration.Controls
 
 		private void DefaultGuidControl_TextChanged(object sender, EventArgs e)
 		{
-			if (Events[EventConfigurationValueChanged] != null) // parsed only for a listener: the validator stops bad text
+			if (Events[EventConfigurationValueChanged] != null) // parsed only for a listener
 				OnConfigurationValueChanged(GetConfigurationPropertyValue());
 		}
 
@@ -146,9 +146,9 @@ namespace Valbeto.DynamicConfiguration.Controls
 		public object GetConfigurationPropertyValue()
 		{
 			EnsureChildControls();
-			// Empty text returns Guid.Empty. Text that the Guid constructor cannot parse throws
-			// FormatException here. Without a form there is no validator to catch that first.
-			return string.IsNullOrEmpty(_textBox.Text) ? Guid.Empty : new Guid(_textBox.Text);
+			// Empty text returns Guid.Empty. Text that is no Guid keeps the stored value.
+			Guid value;
+			return string.IsNullOrEmpty(_textBox.Text) ? Guid.Empty : Guid.TryParse(_textBox.Text, out value) ? value : ConfigurationData.GetGuidValue(ConfigurationProperty);
 		}
 
 		#endregion

@@ -50,7 +50,7 @@
 
 		private void DefaultIntControl_TextChanged(object sender, EventArgs e)
 		{
-			if (Events[EventConfigurationValueChanged] != null) // parsed only for a listener: the validator stops bad text
+			if (Events[EventConfigurationValueChanged] != null) // parsed only for a listener
 				OnConfigurationValueChanged(GetConfigurationPropertyValue());
 		}
 
@@ -99,9 +99,10 @@
 		public object GetConfigurationPropertyValue()
 		{
 			EnsureChildControls();
-			// An empty box reads as 0, so "empty" and "zero" can't be told apart. A value outside
-			// the int range makes int.Parse throw.
-			return (!String.IsNullOrEmpty(_textBox.Text)) ? int.Parse(_textBox.Text) : 0;
+			// An empty box reads as 0, so "empty" and "zero" can't be told apart. Text that does not
+			// parse, or lies outside the int range, keeps the stored value.
+			int value;
+			return (!String.IsNullOrEmpty(_textBox.Text)) ? (int.TryParse(_textBox.Text, out value) ? value : ConfigurationData.GetIntValue(ConfigurationProperty)) : 0;
 		}
 
 		#endregion

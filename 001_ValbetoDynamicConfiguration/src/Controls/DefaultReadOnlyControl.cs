@@ -62,8 +62,7 @@ namespace Valbeto.DynamicConfiguration.Controls
 							writer.Write(HttpUtility.HtmlEncode(ConfigurationData.GetDateTimeValue(ConfigurationProperty).ToString("MMM d, yyyy")));
 							break;
 						case PropertyType.DateTime:
-							// Uses "h:m", so minutes show without a leading zero, e.g. 9:5 AM.
-							writer.Write(HttpUtility.HtmlEncode(ConfigurationData.GetDateTimeValue(ConfigurationProperty).ToString("MMM d, yyyy h:m tt")));
+							writer.Write(HttpUtility.HtmlEncode(ConfigurationData.GetDateTimeValue(ConfigurationProperty).ToString("MMM d, yyyy h:mm tt")));
 							break;
 						case PropertyType.Double:
 							writer.Write(HttpUtility.HtmlEncode(ConfigurationData.GetDoubleValue(ConfigurationProperty).ToString()));

@@ -120,9 +120,11 @@
 					// matches an empty property.
 					CheckValue checkValue = new CheckValue(checkValueNode.Attributes["value"] != null && checkValueNode.Attributes["value"].Value != null ? checkValueNode.Attributes["value"].Value : String.Empty);
 
-					// Every child node is read as a value to set, whatever its element name.
+					// Every child element is read as a value to set, whatever its name.
 					foreach (XmlNode valueToSetNode in checkValueNode.ChildNodes)
 					{
+						if (valueToSetNode.NodeType != XmlNodeType.Element)
+							continue;
 						checkValue.ValuesToSet.Add(new SetValue(valueToSetNode.Attributes["id"] != null && valueToSetNode.Attributes["id"].Value != null ? valueToSetNode.Attributes["id"].Value : String.Empty, valueToSetNode.Attributes["value"] != null && valueToSetNode.Attributes["value"].Value != null ? valueToSetNode.Attributes["value"].Value : String.Empty));
 					}
 
