@@ -152,12 +152,13 @@ namespace Valbeto.Tests
 			Assert.Contains("value=\"0.5\" name=\"" + first.NameOf("ratio") + "\"", html);
 			Assert.False(store.Values.ContainsKey("committed"));
 
-			// Text that is not a number keeps the stored value when the rule commits every editor.
+			// Text that is not of its editor's type keeps the stored value when the rule commits every editor.
 			html = PageHost.Post(new FormPage(store), html, new Dictionary<string, string> {
 				{ "__EVENTTARGET", first.NameOf("mode") },
 				{ first.NameOf("count"), "4x2" },
 				{ first.NameOf("ratio"), "1x5" },
 				{ first.NameOf("id"), "no guid" },
+				{ first.NameOf("home"), "http://" },
 				{ first.NameOf("mode"), "simple" },
 			});
 			Assert.Equal("0.5", store.Values["ratio"]);

@@ -136,12 +136,14 @@ namespace Valbeto.DynamicConfiguration.Controls
 		}
 
 		/// <summary>
-		/// Returns the value of the object managed by this control; null for an empty box.
+		/// Returns the value of the object managed by this control; null for an empty box, and the
+		/// stored value for text that is no URL.
 		/// </summary>
 		public object GetConfigurationPropertyValue()
 		{
 			EnsureChildControls();
-			return string.IsNullOrEmpty(_textBox.Text) ? null : new Uri(_textBox.Text, UriKind.RelativeOrAbsolute);
+			Uri value;
+			return string.IsNullOrEmpty(_textBox.Text) ? null : Uri.TryCreate(_textBox.Text, UriKind.RelativeOrAbsolute, out value) ? value : ConfigurationData.DecodeUrlValue(ConfigurationData.GetUrlValue(ConfigurationProperty));
 		}
 
 		#endregion
