@@ -13,7 +13,7 @@ namespace Valbeto.Glow
 	public class CallbackManager : Control
 	{
 		/// <summary>
-		/// Gets the active callback manager for the current request.  Will be null if an active request is not occuring at this time.
+		/// Gets the active callback manager for the current request.  Will be null if an active request is not occurring at this time.
 		/// </summary>
 		public static CallbackManager ActiveCallbackManager
 		{
@@ -30,18 +30,18 @@ namespace Valbeto.Glow
 				manager.AddWebResourceUrl(control, type, resource);
 		}
 
-		internal static void RegisterControlScript(Control control, Type type, string cssResource, string media, bool useDefaultPersisting)
+		internal static void RegisterControlScript(Control control, Type type, string key, string script, bool useDefaultPersisting)
 		{
 			CallbackManager manager = ActiveCallbackManager;
 			if (manager != null)
-				manager.AddControlScript(control, type, cssResource, media, useDefaultPersisting);
+				manager.AddControlScript(control, type, key, script, useDefaultPersisting);
 		}
 
-		internal static void RegisterStartupScript(Control control, Type type, string cssResource, string media, bool useDefaultPersisting)
+		internal static void RegisterStartupScript(Control control, Type type, string key, string script, bool useDefaultPersisting)
 		{
 			CallbackManager manager = ActiveCallbackManager;
 			if (manager != null)
-				manager.AddStartupScript(control, type, cssResource, media, useDefaultPersisting);
+				manager.AddStartupScript(control, type, key, script, useDefaultPersisting);
 		}
 
 		internal bool PersistScripts = true;
@@ -221,16 +221,16 @@ function CallbackManager_{0}_EndCallback()
 			}
 		}
 
-		internal void AddControlScript(Control control, Type type, string cssResource, string media, bool useDefaultPersisting)
+		internal void AddControlScript(Control control, Type type, string key, string script, bool useDefaultPersisting)
 		{
 			if (PersistScripts && control != this && ContainsCallbackTarget(control))
-				ControlScripts[type.FullName + ":" + cssResource] = media;
+				ControlScripts[type.FullName + ":" + key] = script;
 		}
 
-		internal void AddStartupScript(Control control, Type type, string cssResource, string media, bool useDefaultPersisting)
+		internal void AddStartupScript(Control control, Type type, string key, string script, bool useDefaultPersisting)
 		{
 			if (PersistScripts && control != this && ContainsCallbackTarget(control))
-				ControlStartupScripts[type.FullName + ":" + cssResource] = media;
+				ControlStartupScripts[type.FullName + ":" + key] = script;
 		}
 
 		internal void HandlePagePreRender(object sender, EventArgs e)
@@ -252,59 +252,59 @@ function CallbackManager_{0}_EndCallback()
 				string content = ((ICallbackEventHandler)CallbackTarget).GetCallbackResult();
 
 				//build up current scripts on page to compare
-				StringBuilder sScript = new StringBuilder();
-				StringBuilder sOldScript = new StringBuilder();
+				StringBuilder scriptEntries = new StringBuilder();
+				StringBuilder loadedScriptUrls = new StringBuilder();
 				// URLs collected through AddWebResourceUrl start the list of already-loaded
 				// scripts that is sent to the client. Later loops append newly found references to
 				// the same list.
 				foreach (string script in RegisteredScriptUrls)
 				{
-					if (sOldScript.Length > 0)
-						sOldScript.Append(",");
-					sOldScript.Append("'");
-					sOldScript.Append(WebControlUtils.EncodeForJavaScript(script));
-					sOldScript.Append("'");
+					if (loadedScriptUrls.Length > 0)
+						loadedScriptUrls.Append(",");
+					loadedScriptUrls.Append("'");
+					loadedScriptUrls.Append(WebControlUtils.EncodeForJavaScript(script));
+					loadedScriptUrls.Append("'");
 				}
 
-				//find added scripts, build up intialization
+				//find added scripts, build up initialization
 				foreach (string script in ControlStartupScripts.Values)
 				{
 					// A startup script with no script tags is sent whole as a single client entry.
 					// Otherwise it is split into script references and inline scripts, as in the
 					// markup loop below.
-					MatchCollection mc = ScriptBlockRegex.Matches(script);
-					if (mc.Count == 0)
+					MatchCollection matches = ScriptBlockRegex.Matches(script);
+					if (matches.Count == 0)
 					{
-						if (sScript.Length > 0)
-							sScript.Append(",");
-						sScript.Append("'");
-						sScript.Append(WebControlUtils.EncodeForJavaScript(script));
-						sScript.Append("'");
+						if (scriptEntries.Length > 0)
+							scriptEntries.Append(",");
+						scriptEntries.Append("'");
+						scriptEntries.Append(WebControlUtils.EncodeForJavaScript(script));
+						scriptEntries.Append("'");
 					}
 					else
 					{
-						foreach (Match m in mc)
+						foreach (Match m in matches)
 						{
 							if (m.Groups["contents"].Success)
 							{
-								foreach (Match script2 in ResourceReferenceRegex.Matches(m.Groups["contents"].Value))
+								foreach (Match reference in ResourceReferenceRegex.Matches(m.Groups["contents"].Value))
 								{
-									if (script2.Groups["Script"].Success)
+									if (reference.Groups["Script"].Success)
 									{
-										string sc = script2.Groups["Script"].Value.Trim();
+										string referenceUrl = reference.Groups["Script"].Value.Trim();
 										// A reference is added only when its trimmed URL is not
 										// yet known. This keeps the client's loadedScripts list
 										// free of duplicates across startup scripts, control
 										// scripts and markup.
-										if (sc.Length > 0 && !RegisteredScriptUrls.Contains(sc))
+										if (referenceUrl.Length > 0 && !RegisteredScriptUrls.Contains(referenceUrl))
 										{
-											RegisteredScriptUrls.Add(sc);
+											RegisteredScriptUrls.Add(referenceUrl);
 
-											if (sOldScript.Length > 0)
-												sOldScript.Append(",");
-											sOldScript.Append("'");
-											sOldScript.Append(WebControlUtils.EncodeForJavaScript(sc));
-											sOldScript.Append("'");
+											if (loadedScriptUrls.Length > 0)
+												loadedScriptUrls.Append(",");
+											loadedScriptUrls.Append("'");
+											loadedScriptUrls.Append(WebControlUtils.EncodeForJavaScript(referenceUrl));
+											loadedScriptUrls.Append("'");
 										}
 									}
 								}
@@ -312,51 +312,51 @@ function CallbackManager_{0}_EndCallback()
 
 							if (m.Groups["notcontents"].Success)
 							{
-								string s = m.Groups["notcontents"].Value.Trim();
-								if (s.Length > 0)
+								string inlineScript = m.Groups["notcontents"].Value.Trim();
+								if (inlineScript.Length > 0)
 								{
-									if (sScript.Length > 0)
-										sScript.Append(",");
-									sScript.Append("'");
-									sScript.Append(WebControlUtils.EncodeForJavaScript(s));
-									sScript.Append("'");
+									if (scriptEntries.Length > 0)
+										scriptEntries.Append(",");
+									scriptEntries.Append("'");
+									scriptEntries.Append(WebControlUtils.EncodeForJavaScript(inlineScript));
+									scriptEntries.Append("'");
 								}
 							}
 						}
 					}
 				}
-				//find added scripts, build up intialization
+				//find added scripts, build up initialization
 				foreach (string script in ControlScripts.Values)
 				{
-					MatchCollection mc = ScriptBlockRegex.Matches(script);
-					if (mc.Count == 0)
+					MatchCollection matches = ScriptBlockRegex.Matches(script);
+					if (matches.Count == 0)
 					{
-						if (sScript.Length > 0)
-							sScript.Append(",");
-						sScript.Append("'");
-						sScript.Append(WebControlUtils.EncodeForJavaScript(script));
-						sScript.Append("'");
+						if (scriptEntries.Length > 0)
+							scriptEntries.Append(",");
+						scriptEntries.Append("'");
+						scriptEntries.Append(WebControlUtils.EncodeForJavaScript(script));
+						scriptEntries.Append("'");
 					}
 					else
 					{
-						foreach (Match m in mc)
+						foreach (Match m in matches)
 						{
 							if (m.Groups["contents"].Success)
 							{
-								foreach (Match script2 in ResourceReferenceRegex.Matches(m.Groups["contents"].Value))
+								foreach (Match reference in ResourceReferenceRegex.Matches(m.Groups["contents"].Value))
 								{
-									if (script2.Groups["Script"].Success)
+									if (reference.Groups["Script"].Success)
 									{
-										string sc = script2.Groups["Script"].Value.Trim();
-										if (sc.Length > 0 && !RegisteredScriptUrls.Contains(sc))
+										string referenceUrl = reference.Groups["Script"].Value.Trim();
+										if (referenceUrl.Length > 0 && !RegisteredScriptUrls.Contains(referenceUrl))
 										{
-											RegisteredScriptUrls.Add(sc);
+											RegisteredScriptUrls.Add(referenceUrl);
 
-											if (sOldScript.Length > 0)
-												sOldScript.Append(",");
-											sOldScript.Append("'");
-											sOldScript.Append(WebControlUtils.EncodeForJavaScript(sc));
-											sOldScript.Append("'");
+											if (loadedScriptUrls.Length > 0)
+												loadedScriptUrls.Append(",");
+											loadedScriptUrls.Append("'");
+											loadedScriptUrls.Append(WebControlUtils.EncodeForJavaScript(referenceUrl));
+											loadedScriptUrls.Append("'");
 										}
 									}
 								}
@@ -364,14 +364,14 @@ function CallbackManager_{0}_EndCallback()
 
 							if (m.Groups["notcontents"].Success)
 							{
-								string s = m.Groups["notcontents"].Value.Trim();
-								if (s.Length > 0)
+								string inlineScript = m.Groups["notcontents"].Value.Trim();
+								if (inlineScript.Length > 0)
 								{
-									if (sScript.Length > 0)
-										sScript.Append(",");
-									sScript.Append("'");
-									sScript.Append(WebControlUtils.EncodeForJavaScript(s));
-									sScript.Append("'");
+									if (scriptEntries.Length > 0)
+										scriptEntries.Append(",");
+									scriptEntries.Append("'");
+									scriptEntries.Append(WebControlUtils.EncodeForJavaScript(inlineScript));
+									scriptEntries.Append("'");
 								}
 							}
 						}
@@ -382,58 +382,58 @@ function CallbackManager_{0}_EndCallback()
 				StringBuilder contentBuilder = new StringBuilder();
 
 				//build up markup, removing scripts we've already rendered a reference to
-				Match cM = ScriptBlockRegex.Match(content);
+				Match contentMatch = ScriptBlockRegex.Match(content);
 				// An unsuccessful Match has an empty Value, which ends the loop. A successful match
 				// holds a script tag, so it is never empty and the loop always advances.
-				while (cM.Value != string.Empty)
+				while (contentMatch.Value != string.Empty)
 				{
 					// Text between matches is copied into the markup unchanged. Example: for
 					// "<b>x</b><script>f();</script>", "<b>x</b>" is appended before the match.
-					if (currentIndex != cM.Index)
-						contentBuilder.Append(content.Substring(currentIndex, cM.Index - currentIndex));
+					if (currentIndex != contentMatch.Index)
+						contentBuilder.Append(content.Substring(currentIndex, contentMatch.Index - currentIndex));
 
-					if (cM.Groups["contents"].Success)
+					if (contentMatch.Groups["contents"].Success)
 					{
-						foreach (Match script2 in ResourceReferenceRegex.Matches(cM.Groups["contents"].Value))
+						foreach (Match reference in ResourceReferenceRegex.Matches(contentMatch.Groups["contents"].Value))
 						{
-							if (script2.Groups["Script"].Success)
+							if (reference.Groups["Script"].Success)
 							{
-								string sc = script2.Groups["Script"].Value.Trim();
-								if (sc.Length > 0 && !RegisteredScriptUrls.Contains(sc))
+								string referenceUrl = reference.Groups["Script"].Value.Trim();
+								if (referenceUrl.Length > 0 && !RegisteredScriptUrls.Contains(referenceUrl))
 								{
-									RegisteredScriptUrls.Add(sc);
+									RegisteredScriptUrls.Add(referenceUrl);
 
-									if (sOldScript.Length > 0)
-										sOldScript.Append(",");
-									sOldScript.Append("'");
-									sOldScript.Append(WebControlUtils.EncodeForJavaScript(sc));
-									sOldScript.Append("'");
+									if (loadedScriptUrls.Length > 0)
+										loadedScriptUrls.Append(",");
+									loadedScriptUrls.Append("'");
+									loadedScriptUrls.Append(WebControlUtils.EncodeForJavaScript(referenceUrl));
+									loadedScriptUrls.Append("'");
 								}
 							}
 						}
 					}
 
-					if (cM.Groups["notcontents"].Success)
+					if (contentMatch.Groups["notcontents"].Success)
 					{
-						string s = cM.Groups["notcontents"].Value.Trim();
-						if (s.Length > 0)
+						string inlineScript = contentMatch.Groups["notcontents"].Value.Trim();
+						if (inlineScript.Length > 0)
 						{
-							if (sScript.Length > 0)
-								sScript.Append(",");
-							sScript.Append("'");
+							if (scriptEntries.Length > 0)
+								scriptEntries.Append(",");
+							scriptEntries.Append("'");
 							// Inline scripts of the markup are queued as script entries. Because
 							// they carry no 'eval:' or 'add...' prefix, the client falls through
 							// to the final eval branch for these entries.
-							sScript.Append(WebControlUtils.EncodeForJavaScript(s));
-							sScript.Append("'");
+							scriptEntries.Append(WebControlUtils.EncodeForJavaScript(inlineScript));
+							scriptEntries.Append("'");
 						}
 					}
 
 					// Matching resumes at the end of the previous match, so each character of the
 					// content is examined once and is either copied as markup or consumed as
 					// script.
-					currentIndex = cM.Index + cM.Length;
-					cM = ScriptBlockRegex.Match(content, currentIndex);
+					currentIndex = contentMatch.Index + contentMatch.Length;
+					contentMatch = ScriptBlockRegex.Match(content, currentIndex);
 				}
 
 				// Appends whatever follows the last match, for example all of a markup that holds
@@ -529,7 +529,7 @@ function CallbackManager_{0}_EndCallback()
 	waitForDependencies();
 }} catch (exc) {{
 	alert('resultHandler threw an error: ' + (exc.description || exc.message || exc));
-}}", WebControlUtils.EncodeForJavaScript(contentBuilder.ToString()), sOldScript.ToString(), sScript.ToString()));
+}}", WebControlUtils.EncodeForJavaScript(contentBuilder.ToString()), loadedScriptUrls.ToString(), scriptEntries.ToString()));
 			}
 			catch (Exception ex)
 			{
@@ -543,9 +543,9 @@ function CallbackManager_{0}_EndCallback()
 			}
 		}
 
-		internal bool ContainsCallbackTarget(Control val)
+		internal bool ContainsCallbackTarget(Control control)
 		{
-			return ContainsControl(CallbackTarget, val);
+			return ContainsControl(CallbackTarget, control);
 		}
 
 		/// <summary>
@@ -553,15 +553,15 @@ function CallbackManager_{0}_EndCallback()
 		/// not counted, so ContainsControl(x, x) returns false unless x appears inside its own
 		/// subtree.
 		/// </summary>
-		internal bool ContainsControl(Control parent, Control val)
+		internal bool ContainsControl(Control parent, Control control)
 		{
 			if (parent != null && parent.Controls.Count > 0)
 			{
 				foreach (Control child in parent.Controls)
 				{
-					if (child == val)
+					if (child == control)
 						return true;
-					if (ContainsControl(child, val))
+					if (ContainsControl(child, control))
 						return true;
 				}
 			}

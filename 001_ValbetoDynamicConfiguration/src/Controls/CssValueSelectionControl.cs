@@ -14,7 +14,7 @@ namespace Valbeto.DynamicConfiguration.Controls
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
-            this.SelectedValueChanged += new EventHandler(FontSelectionControl_SelectedValueChanged);
+            this.SelectedValueChanged += new EventHandler(CssValueSelectionControl_SelectedValueChanged);
 
         }
 
@@ -22,7 +22,7 @@ namespace Valbeto.DynamicConfiguration.Controls
         /// Forwards the list's selection change as a configuration change carrying the selected
         /// value.
         /// </summary>
-        private void FontSelectionControl_SelectedValueChanged(object sender, EventArgs e)
+        private void CssValueSelectionControl_SelectedValueChanged(object sender, EventArgs e)
         {
             OnConfigurationValueChanged(this.GetConfigurationPropertyValue());
         }

@@ -100,10 +100,10 @@ namespace Valbeto.DynamicConfiguration.Controls
 		protected override void OnInit(EventArgs e)
 		{
 			base.OnInit(e);
-			SelectedValueChanged += new EventHandler(FontSelectionControl_SelectedValueChanged);
+			SelectedValueChanged += new EventHandler(HtmlTextSelectionControl_SelectedValueChanged);
 		}
 
-		private void FontSelectionControl_SelectedValueChanged(object sender, EventArgs e)
+		private void HtmlTextSelectionControl_SelectedValueChanged(object sender, EventArgs e)
 		{
 			OnConfigurationValueChanged(GetConfigurationPropertyValue());
 		}

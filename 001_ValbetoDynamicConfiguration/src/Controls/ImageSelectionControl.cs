@@ -27,10 +27,10 @@
 			base.OnInit(e);
 			// Changes are raised to configuration listeners here, but unlike the text controls,
 			// subscribing does not turn on AutoPostBack.
-			this.SelectedValueChanged += new EventHandler(FontSelectionControl_SelectedValueChanged);
+			this.SelectedValueChanged += new EventHandler(ImageSelectionControl_SelectedValueChanged);
 		}
 
-		private void FontSelectionControl_SelectedValueChanged(object sender, EventArgs e)
+		private void ImageSelectionControl_SelectedValueChanged(object sender, EventArgs e)
 		{
 			OnConfigurationValueChanged(GetConfigurationPropertyValue());
 		}

@@ -15,14 +15,14 @@ namespace Valbeto.DynamicConfiguration.Controls
         {
             base.OnInit(e);
 
-            this.TextChanged += new EventHandler(DefaultHtmlControl_TextChanged);
+            this.TextChanged += new EventHandler(MultilineHtmlControl_TextChanged);
 
         }
 
         /// <summary>
         /// Forwards a text change as a configuration change carrying the current text.
         /// </summary>
-        private void DefaultHtmlControl_TextChanged(object sender, EventArgs e)
+        private void MultilineHtmlControl_TextChanged(object sender, EventArgs e)
         {
             OnConfigurationValueChanged(this.GetConfigurationPropertyValue());
         }

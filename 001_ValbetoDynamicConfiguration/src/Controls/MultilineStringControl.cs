@@ -22,10 +22,10 @@
 		protected override void OnInit(EventArgs e)
 		{
 			base.OnInit(e);
-			this.TextChanged += new EventHandler(DefaultStringControl_TextChanged);
+			this.TextChanged += new EventHandler(MultilineStringControl_TextChanged);
 		}
 
-		private void DefaultStringControl_TextChanged(object sender, EventArgs e)
+		private void MultilineStringControl_TextChanged(object sender, EventArgs e)
 		{
 			OnConfigurationValueChanged(GetConfigurationPropertyValue());
 		}
