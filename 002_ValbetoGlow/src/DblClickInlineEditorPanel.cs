@@ -69,7 +69,7 @@ namespace Valbeto.Glow
 		}
 
 		/// <summary>
-		/// The name of a CSS class to assign to the outer ojbect when the control is in edit mode.
+		/// The name of a CSS class to assign to the outer object when the control is in edit mode.
 		/// </summary>
 		public string EditingCssClass
 		{

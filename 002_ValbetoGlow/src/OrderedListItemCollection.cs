@@ -22,11 +22,11 @@ namespace Valbeto.Glow
 
 		public int IndexOfValue(string value)
 		{
-			for (int cnt = 0; cnt < this.Count; cnt++)
+			for (int index = 0; index < this.Count; index++)
 			{
-				if (this[cnt].Value == value)
+				if (this[index].Value == value)
 				{
-					return cnt;
+					return index;
 				}
 			}
 			return -1;
@@ -121,11 +121,11 @@ namespace Valbeto.Glow
 			items.Clear();
 			// Walks backwards so RemoveAt does not shift controls that are still to be checked.
 			// Only OrderedListItem children are removed and other controls stay.
-			for (int cnt = owningList.Controls.Count - 1; cnt >= 0; cnt--)
+			for (int index = owningList.Controls.Count - 1; index >= 0; index--)
 			{
-				if (owningList.Controls[cnt] is OrderedListItem)
+				if (owningList.Controls[index] is OrderedListItem)
 				{
-					owningList.Controls.RemoveAt(cnt);
+					owningList.Controls.RemoveAt(index);
 				}
 			}
 		}

@@ -60,7 +60,7 @@ namespace Valbeto.Glow
 			}
 
 			foreach (TreeNode node in nodes.Values)
-				node.__IsSelected = node.Value == value;
+				node.IsSelected = node.Value == value;
 
 			return false;
 		}

@@ -14,9 +14,9 @@ namespace Valbeto.Glow
 		internal bool Created;
 		internal TreeNodeCollection ChildNodes;
 
-		internal TreeNode(string thml, string text, string value, bool isNew)
+		internal TreeNode(string html, string text, string value, bool isNew)
 		{
-			this.Html = thml;
+			this.Html = html;
 			this.Text = text;
 			this.Value = value;
 			this.Created = isNew;
@@ -114,7 +114,7 @@ namespace Valbeto.Glow
 			set { ViewState["IsExpanded"] = value; }
 		}
 
-		internal bool __IsSelected
+		internal bool IsSelected
 		{
 			get { return WebControlUtils.GetBoolFromViewState(ViewState, "IsSelected", false); }
 			set { ViewState["IsSelected"] = value; }
@@ -142,7 +142,7 @@ namespace Valbeto.Glow
 
 			writer.AddAttribute(HtmlTextWriterAttribute.Value, this.Value);
 
-			if(__IsSelected)
+			if(IsSelected)
 				writer.AddAttribute(HtmlTextWriterAttribute.Selected, "selected");
 
 			writer.RenderBeginTag(HtmlTextWriterTag.Option);
@@ -167,83 +167,83 @@ namespace Valbeto.Glow
 
 		internal void AppendClientNodes(StringBuilder sb)
 		{
-			foreach(TreeNode rn in this.Nodes)
+			foreach(TreeNode child in this.Nodes)
 			{
 				if(sb.Length > 0) sb.Append(";");
 
 				sb.Append("'");
 
-				if(rn.Text != rn.Html)
-					sb.Append(WebControlUtils.EncodeForJavaScript(rn.Html));
+				if(child.Text != child.Html)
+					sb.Append(WebControlUtils.EncodeForJavaScript(child.Html));
 
 				sb.Append("'");
 
-				if(rn.Nodes.Count > 0)
-					rn.AppendClientNodes(sb);
+				if(child.Nodes.Count > 0)
+					child.AppendClientNodes(sb);
 			}
 		}
 
 		internal void AppendNodeStates(StringBuilder sb, int level)
 		{
-			foreach(TreeNode rn in this.Nodes)
+			foreach(TreeNode child in this.Nodes)
 			{
 				if(sb.Length > 0) sb.Append(";");
 
 				sb.Append(level);
 				sb.Append("|");
-				sb.Append(HttpUtility.UrlEncode(rn.Value));
+				sb.Append(HttpUtility.UrlEncode(child.Value));
 				sb.Append("|");
 
-				if(!rn.IsLoaded)
+				if(!child.IsLoaded)
 					sb.Append("n");
-				else if(rn.IsExpanded)
+				else if(child.IsExpanded)
 					sb.Append("e");
 				else
 					sb.Append("c");
 
 				sb.Append("|");
-				sb.Append(rn.CanHaveChildren ? "e" : "c");
+				sb.Append(child.CanHaveChildren ? "e" : "c");
 
-				if(rn.Nodes.Count > 0)
-					rn.AppendNodeStates(sb, level + 1);
+				if(child.Nodes.Count > 0)
+					child.AppendNodeStates(sb, level + 1);
 			}
 		}
 
         internal void AppendNodeValues(StringBuilder sb, int level)
         {
-            foreach (TreeNode rn in this.Nodes)
+            foreach (TreeNode child in this.Nodes)
             {
                 if (sb.Length > 0) sb.Append(";");
 
                 sb.Append(level);
                 sb.Append("|");
-                sb.Append(HttpUtility.UrlEncode(rn.Value));
-                if(rn.Nodes.Count > 0)
-                    rn.AppendNodeValues(sb, level + 1);
+                sb.Append(HttpUtility.UrlEncode(child.Value));
+                if(child.Nodes.Count > 0)
+                    child.AppendNodeValues(sb, level + 1);
             }
         }
 
 		internal void MapNodesByValue(Dictionary<string, TreeNode> dictionary)
 		{
-			foreach(TreeNode rn in this.Nodes)
+			foreach(TreeNode child in this.Nodes)
 			{
-				dictionary[rn.Value] = rn;
+				dictionary[child.Value] = child;
 
-				if(rn.Nodes.Count > 0)
-					rn.MapNodesByValue(dictionary);
+				if(child.Nodes.Count > 0)
+					child.MapNodesByValue(dictionary);
 			}
 		}
 
 		public TreeNode GetNodeByValue(string value)
 		{
-			foreach(TreeNode rn in this.Nodes)
+			foreach(TreeNode child in this.Nodes)
 			{
-				if(rn.Value == value) return rn;
-				if(rn.Nodes.Count > 0)
+				if(child.Value == value) return child;
+				if(child.Nodes.Count > 0)
 				{
-					TreeNode _ = rn.GetNodeByValue(value);
-					if(_ != null)
-						return _;
+					TreeNode found = child.GetNodeByValue(value);
+					if(found != null)
+						return found;
 				}
 			}
 

@@ -751,12 +751,12 @@ namespace Valbeto.DynamicConfiguration.Components
 						return System.DateTime.MinValue;
 				case PropertyType.Double:
 					if ( string.IsNullOrEmpty(value) )
-						return (double) 0.0;
+						return 0.0;
 					double doubleValue;
 					if ( double.TryParse(value, out doubleValue) )
 						return doubleValue;
 					else
-						return (double) 0.0;
+						return 0.0;
 				case PropertyType.Guid:
 					if ( string.IsNullOrEmpty(value) )
 						return System.Guid.Empty;

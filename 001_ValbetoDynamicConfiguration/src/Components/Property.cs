@@ -8,7 +8,7 @@ using Valbeto.DynamicConfiguration.Controls;
 namespace Valbeto.DynamicConfiguration.Components
 {
 	/// <summary>
-	/// An instance of a configuration prooperty/setting
+	/// An instance of a configuration property/setting
 	/// </summary>
 	public class Property
 	{
@@ -349,13 +349,12 @@ namespace Valbeto.DynamicConfiguration.Components
 			}
 			// Editable is not reset here; it keeps the field initializer's true unless the
 			// attribute parses, and so does Visible.
-			bool flag;
+			bool boolValue;
+			if (node.Attributes["editable"] != null && !string.IsNullOrEmpty(node.Attributes["editable"].Value) && bool.TryParse(node.Attributes["editable"].Value, out boolValue))
+				Editable = boolValue;
 			Visible = true;
-			if (node.Attributes["editable"] != null && !string.IsNullOrEmpty(node.Attributes["editable"].Value) && bool.TryParse(node.Attributes["editable"].Value, out flag))
-				Editable = flag;
-			Visible = true;
-			if (node.Attributes["visible"] != null && !string.IsNullOrEmpty(node.Attributes["visible"].Value) && bool.TryParse(node.Attributes["visible"].Value, out flag))
-				Visible = flag;
+			if (node.Attributes["visible"] != null && !string.IsNullOrEmpty(node.Attributes["visible"].Value) && bool.TryParse(node.Attributes["visible"].Value, out boolValue))
+				Visible = boolValue;
 			ControlType = null;
 			if (node.Attributes["controlType"] != null && !string.IsNullOrEmpty(node.Attributes["controlType"].Value))
 			{

@@ -88,32 +88,32 @@ namespace Valbeto.DynamicConfiguration.Components
 		public System.Collections.Generic.List<Property> GetAllProperties()
 		{
 			System.Collections.Generic.List<Property> all = new System.Collections.Generic.List<Property>();
-			int index1 = 0;
-			int index2 = 0;
-			while (index1 < this.Properties.Count || index2 < this.PropertySubGroups.Count)
+			int propertyIndex = 0;
+			int subGroupIndex = 0;
+			while (propertyIndex < this.Properties.Count || subGroupIndex < this.PropertySubGroups.Count)
 			{
-				if (index1 < this.Properties.Count && index2 < this.PropertySubGroups.Count)
+				if (propertyIndex < this.Properties.Count && subGroupIndex < this.PropertySubGroups.Count)
 				{
-					if (this.Properties[index1].OrderNumber < this.PropertySubGroups[index2].OrderNumber)
+					if (this.Properties[propertyIndex].OrderNumber < this.PropertySubGroups[subGroupIndex].OrderNumber)
 					{
-						all.Add(this.Properties[index1]);
-						index1 += 1;
+						all.Add(this.Properties[propertyIndex]);
+						propertyIndex += 1;
 					}
 					else
 					{
-						all.AddRange(this.PropertySubGroups[index2].Properties);
-						index2 += 1;
+						all.AddRange(this.PropertySubGroups[subGroupIndex].Properties);
+						subGroupIndex += 1;
 					}
 				}
-				else if (index1 < this.Properties.Count)
+				else if (propertyIndex < this.Properties.Count)
 				{
-					all.Add(this.Properties[index1]);
-					index1 += 1;
+					all.Add(this.Properties[propertyIndex]);
+					propertyIndex += 1;
 				}
 				else
 				{
-					all.AddRange(this.PropertySubGroups[index2].Properties);
-					index2 += 1;
+					all.AddRange(this.PropertySubGroups[subGroupIndex].Properties);
+					subGroupIndex += 1;
 				}
 			}
 
@@ -156,9 +156,9 @@ namespace Valbeto.DynamicConfiguration.Components
 			this.Visible = true;
 			if (node.Attributes["visible"] != null && !String.IsNullOrEmpty(node.Attributes["visible"].Value))
 			{
-				bool temp;
-				if (Boolean.TryParse(node.Attributes["visible"].Value, out temp))
-					this._visible = temp;
+				bool visible;
+				if (Boolean.TryParse(node.Attributes["visible"].Value, out visible))
+					this._visible = visible;
 			}
 
 			// Collect all other attributes.

@@ -66,9 +66,7 @@ namespace Valbeto.DynamicConfiguration.Components
 			this.ProcessImmediately = false;
 			if (node.Attributes["processImmediately"] != null && !String.IsNullOrEmpty(node.Attributes["processImmediately"].Value))
 			{
-				bool temp = this._processImmediately;
-				Boolean.TryParse(node.Attributes["processImmediately"].Value, out temp);
-				this._processImmediately = temp;
+				Boolean.TryParse(node.Attributes["processImmediately"].Value, out this._processImmediately);
 			}
 
 			// Collect all other attributes.

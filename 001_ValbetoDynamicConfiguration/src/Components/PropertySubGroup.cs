@@ -115,9 +115,9 @@ namespace Valbeto.DynamicConfiguration.Components
 			this.Visible = true;
 			if (node.Attributes["visible"] != null && !String.IsNullOrEmpty(node.Attributes["visible"].Value))
 			{
-				bool temp;
-				if (Boolean.TryParse(node.Attributes["visible"].Value, out temp))
-					this._visible = temp;
+				bool visible;
+				if (Boolean.TryParse(node.Attributes["visible"].Value, out visible))
+					this._visible = visible;
 			}
 
 			// Collect all other attributes.

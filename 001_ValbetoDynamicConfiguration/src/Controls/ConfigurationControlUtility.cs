@@ -111,14 +111,14 @@
 		/// </summary>
 		public virtual T GetCurrentBoundObject<T>(Control currentControl) where T : class
 		{
-			DataContainer containerContainer = GetParentDataContainer(currentControl);
+			DataContainer dataContainer = GetParentDataContainer(currentControl);
 
-			while (containerContainer != null)
+			while (dataContainer != null)
 			{
-				if (containerContainer.GetObject<T>() != null)
-					return containerContainer.GetObject<T>();
+				if (dataContainer.GetObject<T>() != null)
+					return dataContainer.GetObject<T>();
 
-				containerContainer = GetParentDataContainer(containerContainer.Control);
+				dataContainer = GetParentDataContainer(dataContainer.Control);
 			}
 
 			return null;
@@ -126,7 +126,7 @@
 
 		protected virtual DataContainer GetParentDataContainer(Control currentControl)
 		{
-			DataContainer containerContainer = null;
+			DataContainer dataContainer = null;
 			
 			if (currentControl != null)
 			{
@@ -135,10 +135,10 @@
 				while (currentControl.Parent != null && !(currentControl is Page))
 				{
 					currentControl = currentControl.Parent;
-					containerContainer = DataContainer.GetDataContainer(currentControl);
+					dataContainer = DataContainer.GetDataContainer(currentControl);
 
-					if (containerContainer != null)
-						return containerContainer;
+					if (dataContainer != null)
+						return dataContainer;
 				}
 			}
 
@@ -151,14 +151,14 @@
 		/// </summary>
 		public virtual Control GetBindingControl<T>(Control currentControl) where T : class
 		{
-			DataContainer containerContainer = GetParentDataContainer(currentControl);
+			DataContainer dataContainer = GetParentDataContainer(currentControl);
 
-			while (containerContainer != null)
+			while (dataContainer != null)
 			{
-				if (containerContainer.GetObject<T>() != null)
-					return (Control)containerContainer.Control;
+				if (dataContainer.GetObject<T>() != null)
+					return dataContainer.Control;
 
-				containerContainer = GetParentDataContainer(containerContainer.Control);
+				dataContainer = GetParentDataContainer(dataContainer.Control);
 			}
 
 			return null;

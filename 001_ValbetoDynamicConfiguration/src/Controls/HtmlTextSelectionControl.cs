@@ -159,7 +159,7 @@ namespace Valbeto.DynamicConfiguration.Controls
 		}
 
 		/// <summary>
-		/// Remvoes the HTML from the text.
+		/// Removes the HTML from the text.
 		/// </summary>
 		/// <param name="html">The HTML.</param>
 		/// <returns></returns>

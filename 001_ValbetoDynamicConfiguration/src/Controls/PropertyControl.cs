@@ -64,7 +64,7 @@ namespace Valbeto.DynamicConfiguration.Controls
 					// Registering before the control is built lets a change on any property commit
 					// and rebind every visible property on the page.
 					RegisterPropertyControl(Page, Property, this);
-					Control cControl = null;
+					Control childControl = null;
 					_propertyControl = Property.GetControl(ConfigurationData);
 					if (_propertyControl != null)
 					{
@@ -81,10 +81,10 @@ namespace Valbeto.DynamicConfiguration.Controls
 								}
 							}
 						}
-						cControl = _propertyControl.Control;
+						childControl = _propertyControl.Control;
 					}
-					if (cControl != null)
-						Controls.Add(cControl);
+					if (childControl != null)
+						Controls.Add(childControl);
 				}
 			}
 			else
