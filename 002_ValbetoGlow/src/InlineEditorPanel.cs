@@ -2,8 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Web;
-using System.Drawing.Text;
-using System.Drawing.Drawing2D;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 

@@ -1,14 +1,12 @@
 using System.Collections.Specialized;
-using System.Web.Security;
-using System.Web.SessionState;
 using System.Web.UI;
 using System.Xml;
 
 namespace Valbeto.DynamicConfiguration.Components
 {
 	/// <summary>
-	/// This object is used to create lists of values for <see cref="PropertyControl">property controls</see>.
-	/// An example would be a list of ordered options (see <see cref="PropertyControl.PropertyOrderedInputType">PropertyOrderedInputType</see>).
+	/// This object is used to create lists of values for <see cref="Controls.PropertyControl">property controls</see>,
+	/// such as the options of a drop-down list.
 	/// </summary>
 	public class PropertyValue
 	{

@@ -30,7 +30,7 @@ namespace Valbeto.DynamicConfiguration.Components
 		}
 
 		/// <summary>
-		/// Imports configuration values from a parent configuration node that matches the structure of <see cref="ConfigurationDataBase.SaveProperties(XmlNode, bool)"/>
+		/// Imports configuration values from a parent configuration node that matches the structure written by <see cref="PropertyValueExporter.ExportToXml"/>
 		/// </summary>
 		/// <param name="parentNode"></param>
 		public virtual int Import(XmlNode parentNode)
